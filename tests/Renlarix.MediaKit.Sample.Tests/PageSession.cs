@@ -55,12 +55,18 @@ namespace Renlarix.MediaKit.Sample.Tests
             }
         }
 
-        // The pixels of outputImage that are not black, from the picture that show writes.
-        internal int LitPixels()
+        // The RGB of each pixel of outputImage, from the picture that show writes.
+        internal int[] Picture()
         {
             byte[] picture = File.ReadAllBytes(Show("outputImage"));
             int header = Array.IndexOf(picture, (byte)'\n') + 1;
-            return Enumerable.Range(0, (picture.Length - header) / 3).Count(pixel => picture[header + 3 * pixel] + picture[header + 3 * pixel + 1] + picture[header + 3 * pixel + 2] > 0);
+            return Enumerable.Range(0, (picture.Length - header) / 3)
+                .Select(pixel => (picture[header + 3 * pixel] << 16) | (picture[header + 3 * pixel + 1] << 8) | picture[header + 3 * pixel + 2]).ToArray();
+        }
+
+        internal int LitPixels()
+        {
+            return Picture().Count(pixel => pixel != 0);
         }
 
         public void Dispose()

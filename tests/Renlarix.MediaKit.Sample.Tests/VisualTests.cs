@@ -33,7 +33,9 @@ namespace Renlarix.MediaKit.Sample.Tests
                 int trace = page.LitPixels();
                 page.Execute("click enableClearEffectCheckBox");
                 Thread.Sleep(300);
-                Assert.True(page.LitPixels() > 2 * trace, "the faded trails are no more than one trace");
+                // The traces in neither of the oscilloscope's two colours are the faded ones.
+                int faded = page.Picture().Count(pixel => pixel != 0 && pixel != 0x007FFF && pixel != 0x00FF00);
+                Assert.True(faded > 2 * trace, faded + " faded pixels beside a trace of " + trace);
             }
         }
 

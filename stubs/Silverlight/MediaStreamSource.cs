@@ -8,8 +8,7 @@ namespace System.Windows.Media
 {
     public enum MediaStreamType
     {
-        Audio,
-        Video
+        Audio
     }
 
     public enum MediaStreamAttributeKeys
@@ -31,6 +30,7 @@ namespace System.Windows.Media
     {
         public MediaStreamDescription(MediaStreamType type, IDictionary<MediaStreamAttributeKeys, string> mediaStreamAttributes)
         {
+            // The silent device takes the samples as they come, so it reads no format.
         }
     }
 

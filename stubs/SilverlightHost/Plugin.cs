@@ -19,7 +19,7 @@ namespace SilverlightHost
 {
     public sealed class Plugin : IDisposable
     {
-        public const string Commands = "commands: click NAME, select NAME INDEX, set NAME VALUE, drag NAME VALUE, show, quit";
+        private const string Commands = "commands: click NAME, select NAME INDEX, set NAME VALUE, drag NAME VALUE, show, quit";
 
         private readonly Dispatcher _dispatcher = new Dispatcher();
         private readonly HttpListener _listener = new HttpListener();

@@ -175,15 +175,16 @@ namespace SilverlightHost
         // The picture goes to a binary PPM file, which image viewers and converters read.
         private static string WriteImage(string fileName, WriteableBitmap bitmap)
         {
-            using (FileStream file = File.Create(fileName))
+            byte[] header = Encoding.ASCII.GetBytes("P6 " + bitmap.PixelWidth + " " + bitmap.PixelHeight + " 255\n");
+            byte[] picture = new byte[header.Length + 3 * bitmap.Pixels.Length];
+            header.CopyTo(picture, 0);
+            for (int pixel = 0; pixel < bitmap.Pixels.Length; pixel++)
             {
-                file.Write(Encoding.ASCII.GetBytes("P6 " + bitmap.PixelWidth + " " + bitmap.PixelHeight + " 255\n"));
-                foreach (int pixel in bitmap.Pixels)
-                {
-                    file.Write(new[] { (byte)(pixel >> 16), (byte)(pixel >> 8), (byte)pixel });
-                }
+                picture[header.Length + 3 * pixel] = (byte)(bitmap.Pixels[pixel] >> 16);
+                picture[header.Length + 3 * pixel + 1] = (byte)(bitmap.Pixels[pixel] >> 8);
+                picture[header.Length + 3 * pixel + 2] = (byte)bitmap.Pixels[pixel];
             }
-
+            File.WriteAllBytes(fileName, picture);
             return fileName;
         }
 

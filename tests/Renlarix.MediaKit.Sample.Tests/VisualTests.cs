@@ -23,12 +23,17 @@ namespace Renlarix.MediaKit.Sample.Tests
                 Assert.Equal(String.Empty, page.Show("fftScanHUD"));
                 Assert.Equal("Collapsed", page.Show("peakMeterHUD"));
 
+                // The page posts each render twice over, so None is chosen once the renders of
+                // the last buffers are done.
+                page.Execute("click toggleButton");
+                Thread.Sleep(200);
                 page.Execute("select visualComboBox 0");
                 Assert.Equal(0, page.LitPixels());
                 Assert.Equal("Collapsed", page.Show("fftScanHUD"));
 
                 page.Execute("drag positionSlider 0");
                 page.Execute("select visualComboBox 2");
+                page.Execute("click toggleButton");
                 Thread.Sleep(300);
                 int trace = page.LitPixels();
                 page.Execute("click enableClearEffectCheckBox");

@@ -305,7 +305,17 @@ namespace Renlarix.MediaKit.Sample
         private void HttpResponseCallback(IAsyncResult asynchronousResult)
         {
             HttpWebRequest httpWebRequest = (HttpWebRequest)asynchronousResult.AsyncState;
-            HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.EndGetResponse(asynchronousResult);
+            HttpWebResponse httpWebResponse;
+            try
+            {
+                httpWebResponse = (HttpWebResponse)httpWebRequest.EndGetResponse(asynchronousResult);
+            }
+            catch (WebException)
+            {
+                // An error status or an unreachable host leaves the current media as it is; thrown
+                // here, on a background thread, it would end the application.
+                return;
+            }
             Stream streamResponse = httpWebResponse.GetResponseStream();
             // This runs on a background thread, which is why InitialiseMedia marshals its UI work
             // through the Dispatcher.

@@ -293,12 +293,12 @@ namespace Renlarix.MediaKit.Sample
             if (IsURLValid(url))
             {
                 Uri requestUri = new Uri(url);
-                HttpWebRequest requestWebResponse = (HttpWebRequest)WebRequestCreator.ClientHttp.Create(requestUri);
-                requestWebResponse.Method = "GET";
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequestCreator.ClientHttp.Create(requestUri);
+                httpWebRequest.Method = "GET";
                 // With buffering off, the response stream can be read while it downloads, so
                 // playback starts before the whole file arrives.
-                requestWebResponse.AllowReadStreamBuffering = false;
-                requestWebResponse.BeginGetResponse(new AsyncCallback(HttpResponseCallback), requestWebResponse);
+                httpWebRequest.AllowReadStreamBuffering = false;
+                httpWebRequest.BeginGetResponse(new AsyncCallback(HttpResponseCallback), httpWebRequest);
             }
         }
 
@@ -366,12 +366,12 @@ namespace Renlarix.MediaKit.Sample
                 {
                     int y = 0, x = 0;
                     int xStart = 10;
-                    const int height_2 = 128;
+                    const int halfChannelHeight = 128;
                     int frameWidth = samples.Length;
                     int xChannel0Last = xStart;
-                    int yChannel0Last = height_2;
+                    int yChannel0Last = halfChannelHeight;
                     int xChannel1Last = xStart;
-                    int yChannel1Last = 2 * height_2;
+                    int yChannel1Last = 2 * halfChannelHeight;
 
                     if (!_clearEffectIsEnabled)
                     {
@@ -386,14 +386,14 @@ namespace Renlarix.MediaKit.Sample
 
                         // Shifting a 16-bit sample right by 8 gives -128..127, so channel 0 stays
                         // inside rows 0..255 around its centre line at 128.
-                        y = (samples[frameCounter] >> 8) + height_2;
+                        y = (samples[frameCounter] >> 8) + halfChannelHeight;
                         _outputWriteableBitmap.DrawLine(xChannel0Last, yChannel0Last, x, y, _primaryColour);
                         xChannel0Last = x;
                         yChannel0Last = y;
 
                         // Channel 1 is drawn around row 256 with the same ±128 swing, so the two
                         // traces never overlap.
-                        y = (samples[frameCounter + 1] >> 8) + 2 * height_2;
+                        y = (samples[frameCounter + 1] >> 8) + 2 * halfChannelHeight;
                         _outputWriteableBitmap.DrawLine(xChannel1Last, yChannel1Last, x, y, _secondaryColour);
                         xChannel1Last = x;
                         yChannel1Last = y;
@@ -411,9 +411,9 @@ namespace Renlarix.MediaKit.Sample
         {
             Dispatcher.BeginInvoke(() => 
                 {
-                    int endChannel0 = 0;
+                    int halfBarLength = 0;
                     int x = 10;
-                    const int height_2 = 128;
+                    const int halfChannelHeight = 128;
                     int frameWidth = samples.Length;
                     
                     if (!_clearEffectIsEnabled)
@@ -427,11 +427,11 @@ namespace Renlarix.MediaKit.Sample
                     {
                         // Math.Abs of a value shifted right by 8 is at most 128, so each bar spans
                         // at most 256 rows centred on 128.
-                        endChannel0 = System.Math.Abs(samples[frameCounter] >> 8);
-                        _outputWriteableBitmap.DrawLine(x, height_2 - endChannel0, x, endChannel0 + height_2, _primaryColour);
+                        halfBarLength = System.Math.Abs(samples[frameCounter] >> 8);
+                        _outputWriteableBitmap.DrawLine(x, halfChannelHeight - halfBarLength, x, halfBarLength + halfChannelHeight, _primaryColour);
 
-                        endChannel0 = System.Math.Abs(samples[frameCounter + 1] >> 8);
-                        _outputWriteableBitmap.DrawLine(x, 2 * height_2 - endChannel0, x, endChannel0 + 2 * height_2, _secondaryColour);
+                        halfBarLength = System.Math.Abs(samples[frameCounter + 1] >> 8);
+                        _outputWriteableBitmap.DrawLine(x, 2 * halfChannelHeight - halfBarLength, x, halfBarLength + 2 * halfChannelHeight, _secondaryColour);
 
                         x++;
                     }
@@ -448,7 +448,7 @@ namespace Renlarix.MediaKit.Sample
         {
             Dispatcher.BeginInvoke(() =>
                 {
-                    byte endChannel0 = 0;
+                    byte intensity = 0;
                     int height = (int)outputImage.Height;
                     int frameWidth = samples.Length;
                     int yDraw = 0;
@@ -464,12 +464,12 @@ namespace Renlarix.MediaKit.Sample
                     {
                         // Shifting right by 7 leaves up to 256 in magnitude; the byte cast wraps
                         // 256 to 0, so the loudest samples show as dark.
-                        endChannel0 = (byte)System.Math.Abs(samples[frameCounter] >> 7);
+                        intensity = (byte)System.Math.Abs(samples[frameCounter] >> 7);
                         // This averages the left and right magnitudes into a single green
                         // intensity, so each frame sets one pixel in the current column.
-                        endChannel0 = (byte)((endChannel0 + System.Math.Abs(samples[frameCounter + 1] >> 7)) >> 1);
+                        intensity = (byte)((intensity + System.Math.Abs(samples[frameCounter + 1] >> 7)) >> 1);
 
-                        _outputWriteableBitmap.SetPixel(_xRunningScanCounter, yDraw, (byte)0, endChannel0, (byte)0);
+                        _outputWriteableBitmap.SetPixel(_xRunningScanCounter, yDraw, (byte)0, intensity, (byte)0);
 
                         yDraw++;
 
@@ -531,7 +531,7 @@ namespace Renlarix.MediaKit.Sample
                 {
                     int space = 25;
                     int width = space - 8;
-                    int halfWidth = width + 1;
+                    int markerWidth = width + 1;
                     int x = 60;
                     byte[] frequencies = Utilities.PeakMeter.CalculateFrequencies(samples, _mediaStreamSource.SamplesPerSecond);
 
@@ -541,14 +541,14 @@ namespace Renlarix.MediaKit.Sample
                     }
 
                     int height = 255;
-                    int endHeight = 0;
+                    int barLeft = 0;
                     int valueHeight = 0;
 
                     for (int valueCounter = 0; valueCounter < frequencies.Length; valueCounter++)
                     {
                         // Bars are placed every 25 pixels from x = 60, so 19 bands end near x =
                         // 527 within the 640-pixel bitmap.
-                        endHeight = (valueCounter * space) + x;
+                        barLeft = (valueCounter * space) + x;
                         // Frequency bytes 0..255 are turned into a top row, with 255 as the
                         // baseline at the bottom, so a louder band gives a smaller y.
                         valueHeight = height - frequencies[valueCounter];
@@ -558,12 +558,12 @@ namespace Renlarix.MediaKit.Sample
                         _lastPeaks[valueCounter] = CalculatePeakDelay(_lastPeaks[valueCounter], valueHeight, 2, height);
                         _maximumPeaks[valueCounter] = CalculatePeakDelay(_maximumPeaks[valueCounter], valueHeight, 1, height);
 
-                        _outputWriteableBitmap.DrawFilledRectangle(endHeight, _lastPeaks[valueCounter], endHeight + width, height, _primaryColour);
+                        _outputWriteableBitmap.DrawFilledRectangle(barLeft, _lastPeaks[valueCounter], barLeft + width, height, _primaryColour);
                         // The peak marker is drawn only while the bar has some height, so silent
                         // bands show no stray line at the baseline.
                         if (_lastPeaks[valueCounter] < height)
                         {
-                            _outputWriteableBitmap.DrawLine(endHeight, _maximumPeaks[valueCounter], endHeight + halfWidth, _maximumPeaks[valueCounter], _secondaryColour);
+                            _outputWriteableBitmap.DrawLine(barLeft, _maximumPeaks[valueCounter], barLeft + markerWidth, _maximumPeaks[valueCounter], _secondaryColour);
                         }
                     }
 

@@ -336,11 +336,10 @@ namespace Renlarix.MediaKit.Sample
         {
             // 200 is the slider span from -100 to +100; shifting by 100 maps -100 to 0 and +100 to
             // 200. For example, 0 maps to mapStart + range / 2.
-            float hackRange = 200.0F;
+            float sliderSpan = 200.0F;
             float range = mapEnd - mapStart;
-            float effectValueHack = Convert.ToSingle(_effectAffectValue + 100.0);
-            float result = (((effectValueHack / hackRange) * range) + mapStart);
-            return result;
+            float shiftedEffectValue = Convert.ToSingle(_effectAffectValue + 100.0);
+            return ((shiftedEffectValue / sliderSpan) * range) + mapStart;
         }
 
         private void ClearOutputBitmap()
@@ -469,7 +468,7 @@ namespace Renlarix.MediaKit.Sample
                         // intensity, so each frame sets one pixel in the current column.
                         intensity = (byte)((intensity + System.Math.Abs(samples[frameCounter + 1] >> 7)) >> 1);
 
-                        _outputWriteableBitmap.SetPixel(_xRunningScanCounter, yDraw, (byte)0, intensity, (byte)0);
+                        _outputWriteableBitmap.SetPixel(_xRunningScanCounter, yDraw, 0, intensity, 0);
 
                         yDraw++;
 

@@ -184,8 +184,8 @@ namespace Renlarix.MediaKit.Sample
             // The clear buffer is one precomputed frame, so clearing is a single array copy.
             _clearBuffer = Utilities.Array.Instantiate(_outputWriteableBitmap.Pixels.Length, _clearColour);
 
-            _lastPeaks = InitialiseArray(19, 255);
-            _maximumPeaks = InitialiseArray(19, 255);
+            _lastPeaks = InitialiseArray(_peakMeterFrequencies.Length, 255);
+            _maximumPeaks = InitialiseArray(_peakMeterFrequencies.Length, 255);
 
             _widthWithoutMarginRight = Convert.ToInt32(outputImage.Width - _marginLeft);
 
@@ -855,8 +855,8 @@ namespace Renlarix.MediaKit.Sample
                         FourierTransform.SetMeterFrequencies(_peakMeterFrequencies);
                         // The peak arrays restart at 255, the baseline, so bars rise from empty
                         // rather than from leftover scan values.
-                        _lastPeaks = InitialiseArray(19, 255);
-                        _maximumPeaks = InitialiseArray(19, 255);
+                        _lastPeaks = InitialiseArray(_peakMeterFrequencies.Length, 255);
+                        _maximumPeaks = InitialiseArray(_peakMeterFrequencies.Length, 255);
                         _currentRenderVisuals = new RenderVisualsDelegate(RenderPeakMeter);
                         break;
                     case VisualDescription.VisualTypeEnumeration.Oscilloscope:
